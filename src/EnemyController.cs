@@ -87,7 +87,7 @@ public class EnemyController : MonoBehaviour
 
         int wave = WaveController.Instance.wave;
         StatsData buffStats = new StatsData();
-        if (AbilityController.Instance.shopBuffs["stepBuff"])
+        if ((bool)AbilityController.Instance.shopBuffs["stepBuff"])
         {
             // Each matching name in destroyedAbilites adds 5, e.g. two "speed" entries add 10
             // speed. "attackPower" and "armor" feed damage and armour.

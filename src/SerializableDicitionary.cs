@@ -23,7 +23,7 @@ public class SerializableDicitionary
 		}
 	}
     [SerializeField]
-    private List<Pair> pairs;
+    private List<Pair> pairs = new List<Pair>();
 
     /// <summary>
     /// A missing key yields 0, so an unknown key looks the same as a stored zero.

@@ -1,0 +1,62 @@
+using UnityEngine;
+
+/// <summary>
+/// Shows one panel at a time and pauses the game while one is open. blockChange holds the current
+/// state against SetActiveCanvas and DisableCanvases.
+/// </summary>
+public class UICanvasController : MonoBehaviour
+{
+    public static UICanvasController Instance;
+
+    [SerializeField] private GameObject[] canvases;
+
+    /// <summary>
+    /// Index of the open panel in canvases, -1 when none is open.
+    /// </summary>
+    public int curActiveCanvas = -1;
+    public bool blockChange;
+
+    private void Awake()
+    {
+        Instance = this;
+    }
+
+    public void SetActiveCanvas(string canvasName)
+    {
+        if (blockChange)
+        {
+            return;
+        }
+        SetActiveCanvas_IgnoreBlock(canvasName);
+    }
+
+    public void SetActiveCanvas_IgnoreBlock(string canvasName)
+    {
+        for (int i = 0; i < canvases.Length; i++)
+        {
+            canvases[i].SetActive(canvases[i].name == canvasName);
+            if (canvases[i].name == canvasName)
+            {
+                curActiveCanvas = i;
+            }
+        }
+        Time.timeScale = 0;
+        // An item whose drag the closing panel cut off goes back to a holder.
+        DragNDrop.CheckUnDoneDrag();
+    }
+
+    public void DisableCanvases()
+    {
+        if (blockChange)
+        {
+            return;
+        }
+        foreach (GameObject canvas in canvases)
+        {
+            canvas.SetActive(false);
+        }
+        curActiveCanvas = -1;
+        Time.timeScale = 1;
+        DragNDrop.CheckUnDoneDrag();
+    }
+}
