@@ -315,7 +315,12 @@ namespace UnityEngine
             bool more = false;
             try
             {
-                more = coroutine.routine.MoveNext();
+                // A wait whose condition already holds costs no frame, as in the engine.
+                do
+                {
+                    more = coroutine.routine.MoveNext();
+                }
+                while (more && !coroutine.done && coroutine.routine.Current is CustomYieldInstruction { keepWaiting: false });
             }
             catch (Exception e)
             {
@@ -496,7 +501,7 @@ namespace UnityEngine
         }
 
         static bool IsSerialized(FieldInfo field) =>
-            !field.IsStatic && !field.IsNotSerialized && !field.IsInitOnly && !field.IsLiteral
+            !field.IsStatic && !field.IsDefined(typeof(NonSerializedAttribute)) && !field.IsInitOnly && !field.IsLiteral
             && (field.IsPublic || field.IsDefined(typeof(SerializeField), true));
 
         static IEnumerable<FieldInfo> SerializedFields(Type type)

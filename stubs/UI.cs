@@ -40,6 +40,7 @@ namespace UnityEngine.EventSystems
         static readonly GameObject[] pressed = new GameObject[2];
         static readonly GameObject[] dragged = new GameObject[2];
         static readonly bool[] dragStarted = new bool[2];
+        static readonly Vector2[] pressPosition = new Vector2[2];
         static Vector2 lastPosition;
 
         /// <summary>
@@ -136,11 +137,12 @@ namespace UnityEngine.EventSystems
                 if (Input.GetMouseButtonDown(button))
                 {
                     pressed[button] = top;
+                    pressPosition[button] = position;
                     dragged[button] = null;
                     dragStarted[button] = false;
                     Execute<IPointerDownHandler>(Handler<IPointerDownHandler>(top), data, (h, d) => h.OnPointerDown(d));
                 }
-                if (Input.GetMouseButton(button) && pressed[button] != null && position != lastPosition)
+                if (Input.GetMouseButton(button) && pressed[button] != null && position != lastPosition && position != pressPosition[button])
                 {
                     if (!dragStarted[button])
                     {
