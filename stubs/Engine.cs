@@ -11,6 +11,7 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 [assembly: InternalsVisibleTo("Example")]
+[assembly: InternalsVisibleTo("Tests")]
 
 namespace UnityEngine
 {

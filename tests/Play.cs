@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -38,6 +40,13 @@ public abstract class Play : IDisposable
         Engine.Quit();
         return Start(guide);
     }
+
+    /// <summary>The live objects in the scene whose name starts so.</summary>
+    protected static List<GameObject> Live(string name) =>
+        Engine.objects.Where(o => !o.IsAsset && o.activeInHierarchy && o.name.StartsWith(name)).ToList();
+
+    protected T Spawn<T>(string prefab, Vector3 position, float yaw = 0) where T : Component =>
+        UnityEngine.Object.Instantiate(scene[prefab], position, Quaternion.Euler(0, yaw, 0)).GetComponent<T>();
 
     protected string Output()
     {
