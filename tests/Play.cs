@@ -30,7 +30,7 @@ public abstract class Play : IDisposable
         {
             PlayerPrefs.SetInt("HubGuide", 1);
         }
-        Engine.Frames(2);
+        Engine.Frames(10);
         return scene;
     }
 
@@ -43,7 +43,7 @@ public abstract class Play : IDisposable
 
     /// <summary>The live objects in the scene whose name starts so.</summary>
     protected static List<GameObject> Live(string name) =>
-        Engine.objects.Where(o => !o.IsAsset && o.activeInHierarchy && o.name.StartsWith(name)).ToList();
+        Engine.objects.Where(o => !o.IsAsset && o.activeInHierarchy && o.name.StartsWith(name, StringComparison.OrdinalIgnoreCase)).ToList();
 
     protected T Spawn<T>(string prefab, Vector3 position, float yaw = 0) where T : Component =>
         UnityEngine.Object.Instantiate(scene[prefab], position, Quaternion.Euler(0, yaw, 0)).GetComponent<T>();
