@@ -32,6 +32,9 @@ public class UICanvasController : MonoBehaviour
 
     public void SetActiveCanvas_IgnoreBlock(string canvasName)
     {
+        // An item whose drag the change cuts off goes back to a holder. Called before any panel
+        // wakes, so that items waking for the first time snap in their own Start.
+        DragNDrop.CheckUnDoneDrag();
         for (int i = 0; i < canvases.Length; i++)
         {
             canvases[i].SetActive(canvases[i].name == canvasName);
@@ -41,8 +44,6 @@ public class UICanvasController : MonoBehaviour
             }
         }
         Time.timeScale = 0;
-        // An item whose drag the closing panel cut off goes back to a holder.
-        DragNDrop.CheckUnDoneDrag();
     }
 
     public void DisableCanvases()
@@ -51,12 +52,12 @@ public class UICanvasController : MonoBehaviour
         {
             return;
         }
+        DragNDrop.CheckUnDoneDrag();
         foreach (GameObject canvas in canvases)
         {
             canvas.SetActive(false);
         }
         curActiveCanvas = -1;
         Time.timeScale = 1;
-        DragNDrop.CheckUnDoneDrag();
     }
 }
