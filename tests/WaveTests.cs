@@ -231,6 +231,8 @@ public class WaveTests : Play
         wave.destroyOnFirstHit = false;
         wave.onHit.AddListener(() => hits++);
         Engine.Frames(120);
+        Player.transform.position = new Vector3(0, 0, 5);
+        Engine.Frames(10);
         Assert.Equal(1, hits);
         Assert.Equal(93, Player.healthController.Health);
         Assert.Equal(20, enemy.Health);
