@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 
 public static class Program
 {
@@ -99,7 +100,9 @@ public static class Program
             if (child is RectTransform rect && (rect.sizeDelta != Vector2.zero || (label != null && label.color.a > 0)))
             {
                 Vector3 position = rect.position;
-                text.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0} ({1:0}, {2:0}) {3}", child.name, position.x, position.y, label?.text ?? ""));
+                string value = (label?.text + " " + child.GetComponent<Toggle>()?.isOn + " "
+                    + child.GetComponent<Scrollbar>()?.value.ToString("0.00", CultureInfo.InvariantCulture)).Trim();
+                text.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0} ({1:0}, {2:0}) {3}", child.name, position.x, position.y, value));
             }
             ShowUi(child, text);
         }

@@ -75,12 +75,6 @@ namespace UnityEngine
     {
         [SerializeField] Vector3[] positions = new Vector3[2];
 
-        public int positionCount
-        {
-            get => positions.Length;
-            set => Array.Resize(ref positions, value);
-        }
-
         public void SetPosition(int index, Vector3 position) => positions[index] = position;
         public Vector3 GetPosition(int index) => positions[index];
         public void SetPositions(Vector3[] newPositions) => Array.Copy(newPositions, positions, Math.Min(newPositions.Length, positions.Length));

@@ -42,7 +42,6 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) => held[button];
         public static bool GetMouseButtonDown(int button) => down[button];
         public static bool GetMouseButtonUp(int button) => up[button];
-        public static bool GetButton(string name) => pressed.Contains(name);
         public static bool GetButtonDown(string name) => pressed.Contains(name);
         public static float GetAxis(string name) => axes.TryGetValue(name, out float value) ? value : 0;
 
