@@ -101,7 +101,8 @@ public static class Program
             {
                 Vector3 position = rect.position;
                 string value = (label?.text + " " + child.GetComponent<Toggle>()?.isOn + " "
-                    + child.GetComponent<Scrollbar>()?.value.ToString("0.00", CultureInfo.InvariantCulture)).Trim();
+                    + child.GetComponent<Scrollbar>()?.value.ToString("0.00", CultureInfo.InvariantCulture)
+                    + child.GetComponent<Image>()?.fillAmount.ToString("0.00", CultureInfo.InvariantCulture)).Trim();
                 text.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0} ({1:0}, {2:0}) {3}", child.name, position.x, position.y, value));
             }
             ShowUi(child, text);
