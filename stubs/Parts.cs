@@ -60,11 +60,11 @@ namespace UnityEngine
         public float GetFloat(string name) => floats.TryGetValue(name, out float value) ? value : 0;
     }
 
+    /// <summary>Draws nothing: Play and Stop have nothing to show.</summary>
     public class ParticleSystem : Component
     {
-        public bool isPlaying { get; private set; }
-        public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
+        public void Play() { }
+        public void Stop() { }
     }
 
     public class SpriteRenderer : Component { }

@@ -9,22 +9,18 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.EventSystems
 {
-    public interface IEventSystemHandler { }
-    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
-    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
-    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-    public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
-    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
-    public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
+    public interface IPointerDownHandler { void OnPointerDown(PointerEventData eventData); }
+    public interface IPointerEnterHandler { void OnPointerEnter(PointerEventData eventData); }
+    public interface IPointerExitHandler { void OnPointerExit(PointerEventData eventData); }
+    public interface IPointerClickHandler { void OnPointerClick(PointerEventData eventData); }
+    public interface IBeginDragHandler { void OnBeginDrag(PointerEventData eventData); }
+    public interface IDragHandler { void OnDrag(PointerEventData eventData); }
+    public interface IEndDragHandler { void OnEndDrag(PointerEventData eventData); }
 
     public class PointerEventData
     {
-        public enum InputButton { Left, Right, Middle }
-
         public Vector2 position;
         public Camera pressEventCamera;
-        public InputButton button;
     }
 
     public struct RaycastResult
@@ -133,7 +129,7 @@ namespace UnityEngine.EventSystems
 
             for (int button = 0; button < 2; button++)
             {
-                var data = new PointerEventData { position = position, button = (PointerEventData.InputButton)button };
+                var data = new PointerEventData { position = position };
                 if (Input.GetMouseButtonDown(button))
                 {
                     pressed[button] = top;
