@@ -9,7 +9,6 @@ using System.Runtime.ExceptionServices;
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
     public abstract class UnityEventBase
@@ -98,14 +97,11 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
         public void Invoke() => InvokeAll(new object[0]);
     }
 
     public class UnityEvent<T0> : UnityEventBase
     {
-        public void AddListener(UnityAction<T0> call) => listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
         public void Invoke(T0 arg0) => InvokeAll(new object[] { arg0 });
     }
 
