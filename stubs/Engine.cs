@@ -202,6 +202,10 @@ namespace UnityEngine
                     {
                         Reconcile(behaviour);
                     }
+                    else if (component is AudioSource source)
+                    {
+                        source.Refresh();
+                    }
                 }
             }
         }

@@ -19,8 +19,21 @@ namespace UnityEngine
     {
         public float volume = 1;
         public AudioClip clip;
+        public bool playOnAwake;
 
         public bool isPlaying { get; private set; }
+        [NonSerialized] bool awake;
+
+        /// <summary>Plays the clip when the source becomes active, if playOnAwake is set.</summary>
+        internal void Refresh()
+        {
+            bool now = isActiveAndEnabled && !gameObject.IsAsset;
+            if (now && !awake && playOnAwake)
+            {
+                Play();
+            }
+            awake = now;
+        }
 
         public void Play()
         {

@@ -105,6 +105,7 @@ public class ShopTests : Play
     {
         Start();
         var music = scene["MusicPlayer"].GetComponent<MusicController>();
+        Assert.True(music.audioSource1.isPlaying);
         Output();
         Spawn<EnemyController>("EnemyMelee", new Vector3(10, 0, 8));
         Engine.Frames(240);
