@@ -33,13 +33,13 @@ public class HealthController : MonoBehaviour
     }
 
     /// <summary>
-    /// Keeps the fraction of health, so a full bar stays full.
+    /// A full bar stays full; otherwise health stays as it is, clamped to the new max.
     /// </summary>
     public void SetMaxHealth(float value)
     {
-        float fraction = maxHealth > 0 ? health / maxHealth : 1;
+        bool full = health >= maxHealth;
         maxHealth = value;
-        health = fraction * value;
+        health = full ? value : Mathf.Clamp(health, 0, value);
     }
 
     public bool DealDamage(GameObject target, float damage)

@@ -75,5 +75,20 @@ public class SaveTests : Play
         File.Delete(GameFile);
         manager.Save();
         Assert.False(File.Exists(GameFile));
+
+        // A saved health below max stays through the loads that raise max health; the Fortress regenerates a little.
+        Restart();
+        Shop.AddMoney(30);
+        Click(280, 1040);
+        Click(560, 740);
+        AbilityController.Instance.CreateAbility("armor").MakeConnection(AbilityController.Instance.CreateAbility("maxHealth"));
+        HealthController health = PlayerController.Instance.healthController;
+        Assert.Equal(132, health.maxHealth);
+        health.Health = 66;
+        for (int i = 0; i < 2; i++)
+        {
+            Restart();
+            Assert.InRange(PlayerController.Instance.healthController.Health, 66, 66.5f);
+        }
     }
 }
