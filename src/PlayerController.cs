@@ -43,14 +43,15 @@ public class PlayerController : MonoBehaviour
         if (move.sqrMagnitude > 0.001f)
         {
             transform.position = ClampToPlayField(transform.position + move.normalized * speed * Time.deltaTime);
-            transform.rotation = Quaternion.LookRotation(move);
+            // The player lies flat, its up along its heading.
+            transform.rotation = Quaternion.LookRotation(Vector3.down, move);
         }
 
         attackTimer -= Time.deltaTime;
         if (Input.GetButtonDown("Fire1") && attackTimer <= 0)
         {
             attackTimer = 1 / attackSpeed;
-            Projectile.SpawnProjectile(attackPrefab, transform.position + transform.forward, transform.rotation, attackPower, 0, range, gameObject);
+            Projectile.SpawnProjectile(attackPrefab, transform.position + transform.up, Quaternion.LookRotation(transform.up), attackPower, 0, range, gameObject);
         }
 
         healthController.Heal(healPower * Time.deltaTime);

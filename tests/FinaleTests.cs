@@ -73,7 +73,6 @@ public class FinaleTests : Play
         health.maxHealth = 10000;
         health.Health = 10000;
 
-        Player.transform.rotation = Quaternion.Euler(90, 0, 0);
         RunToEnd(boss, "SimpleSlash_C");
         Assert.Equal(new Vector3(0, 0, -1.5f), boss.transform.position);
         Assert.Equal(10000 - 15, health.Health);
