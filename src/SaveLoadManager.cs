@@ -107,6 +107,12 @@ public class SaveLoadManager : MonoBehaviour
             }
         }
 
+        // With no handlers subscribed there is nothing to save, and the file is left as it is.
+        if (saveHandlers.Count == 0)
+        {
+            return;
+        }
+
         // Cleared before collecting, so ids whose handlers were unsubscribed drop out of the next
         // file instead of carrying over from the last load.
         savedData.Clear();

@@ -69,10 +69,10 @@ public class SaveTests : Play
         manager.DeleteSave();
         Assert.False(File.Exists(GameFile));
         manager.Save();
-        Assert.Equal("{}", File.ReadAllText(GameFile));
+        Assert.False(File.Exists(GameFile));
 
+        manager.Subscribe("AbilityController", () => "replaced");
         manager.AddBlocker(() => true);
-        File.Delete(GameFile);
         manager.Save();
         Assert.False(File.Exists(GameFile));
 
