@@ -95,15 +95,13 @@ public class BossController : MonoBehaviour
             SoundController.Instance.PlaySound("Dead");
         });
         
-        // Range is not copied from the start stats, so it stays at its default of 0 and the range
-        // scaling below multiplies zero.
         finalStats.maxHealth = _startStats.maxHealth;
         finalStats.speed = _startStats.speed;
         finalStats.attackSpeed = _startStats.attackSpeed;
         finalStats.damage = _startStats.damage;
         finalStats.armour = _startStats.armour;
-        // Tracks the highest count among the first four ability kinds; attackPower is left out of
-        // max, so its special attack is reached only on a tie.
+        finalStats.range = _startStats.range;
+        // Tracks the highest count among the five ability kinds.
         int max = 0;
         var x1 = AbilityController.Instance.destroyedAbilites.Count((x) => { return x == "maxHealth"; }); max = Mathf.Max(x1,max);
         // Each destroyed copy adds one scaling step of the start value, linearly: 100 health,
@@ -117,7 +115,7 @@ public class BossController : MonoBehaviour
         finalStats.armour += finalStats.armour * _skillsScalings.armour * x3;
         var x4 = AbilityController.Instance.destroyedAbilites.Count((x) => { return x == "range"; }); max = Mathf.Max(x4,max);
         finalStats.range += finalStats.range * _skillsScalings.range * x4;
-        var x5 = AbilityController.Instance.destroyedAbilites.Count((x) => { return x == "attackPower"; });
+        var x5 = AbilityController.Instance.destroyedAbilites.Count((x) => { return x == "attackPower"; }); max = Mathf.Max(x5,max);
         finalStats.damage += finalStats.damage * _skillsScalings.damage * x5;
 
         // Only one special attack is unlocked; on a tie the first match in this order wins, and

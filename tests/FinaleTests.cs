@@ -114,7 +114,8 @@ public class FinaleTests : Play
     public void BossRules()
     {
         Start();
-        BossController boss = WakeBoss();
+        BossController boss = WakeBoss("attackPower");
+        Assert.True(boss.FindAttackByName("AttackPower_C").allow);
         MethodInfo spread = typeof(BossController).GetMethod("GetSpreadDirections", BindingFlags.Instance | BindingFlags.NonPublic);
         var three = (Quaternion[])spread.Invoke(boss, new object[] { 90f, 3, Vector3.forward });
         Assert.Equal(new[] { -45f, 0, 45f }, three.Select(q => (float)System.Math.Round(Vector3.Angle(Vector3.forward, q * Vector3.forward) * System.Math.Sign((q * Vector3.forward).x))));
