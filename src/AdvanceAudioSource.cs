@@ -28,6 +28,7 @@ public class AdvanceAudioSource : MonoBehaviour
     public void FadeIn(float speed) => StartCoroutine(FadeIn_C(speed));
     public IEnumerator FadeIn_C(float speed)
     {
+        _audioSource.volume = 0;
         _audioSource.Play();
 
         isPlaying = true;

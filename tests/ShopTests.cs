@@ -117,7 +117,6 @@ public class ShopTests : Play
         Assert.Equal(0, music.audioSource2.volume);
 
         var final = scene["FinalMusic"].GetComponent<AdvanceAudioSource>();
-        final._audioSource.volume = 0;
         final.FadeIn(2);
         Engine.Frames(15);
         Assert.True(final.isPlaying && final._audioSource.volume < 1);
