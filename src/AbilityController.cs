@@ -284,15 +284,15 @@ public class AbilityController : SaveableBehaviour<AbilityController.SaveData>
 
     /// <summary>
     /// Each link appears in both tokens' lists. The uniqueID built from sorted token IDs lets
-    /// ContainsIn drop the second copy. An empty board leaves the previous graph unchanged.
+    /// ContainsIn drop the second copy. An empty board gives an empty graph.
     /// </summary>
     public void GetCurrentGraph()
     {
+        currentGraph = new List<StringPair>();
         if (AbilityContainer.abilityContainers.Count == 0)
         {
             return;
         }
-        currentGraph = new List<StringPair>();
         foreach (AbilityContainer abilityContainer in AbilityContainer.abilityContainers)
         {
             foreach (AbilityContainer.ConnectionData connection in abilityContainer.connectionDatas)
