@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 using static AbilityController;
 
-/// <summary>Jobs 1 to 3: the ability board, the void zone, crafts and stats.</summary>
+/// <summary>The ability board, the void zone, crafts and stats.</summary>
 public class BoardTests : Play
 {
     AbilityController Board => AbilityController.Instance;

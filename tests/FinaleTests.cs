@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Jobs 9, 10, 13, 14 and 15: the boss, the finale, infinite mode, the hub guide and the panels.</summary>
+/// <summary>The boss, the finale, infinite mode, the hub guide and the panels.</summary>
 public class FinaleTests : Play
 {
     static PlayerController Player => PlayerController.Instance;

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 4: saving on quit and each wave's end, loading at the next start.</summary>
+/// <summary>Saving on quit and each wave's end, loading at the next start.</summary>
 public class SaveTests : Play
 {
     string GameFile => Path.Combine(data, "saves", "save001.json");

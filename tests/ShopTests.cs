@@ -3,7 +3,7 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 11, 12 and 16 to 20: shop, buff inventory, sound settings, music, cosmetics, triggers and the float map.</summary>
+/// <summary>Shop, buff inventory, sound settings, music, cosmetics, triggers and the float map.</summary>
 public class ShopTests : Play
 {
     static DragNDrop Buff(Scene scene, string name) => scene[name].GetComponent<DragNDrop>();

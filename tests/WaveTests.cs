@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 5 to 8: waves, enemies, loot and projectiles.</summary>
+/// <summary>Waves, enemies, loot and projectiles.</summary>
 public class WaveTests : Play
 {
     static PlayerController Player => PlayerController.Instance;
