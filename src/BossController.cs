@@ -103,33 +103,33 @@ public class BossController : MonoBehaviour
         finalStats.range = _startStats.range;
         // Tracks the highest count among the five ability kinds.
         int max = 0;
-        var x1 = AbilityController.Instance.destroyedAbilites.Count((x) => { return x == "maxHealth"; }); max = Mathf.Max(x1,max);
+        var healthCount = AbilityController.Instance.destroyedAbilites.Count((x) => { return x == "maxHealth"; }); max = Mathf.Max(healthCount,max);
         // Each destroyed copy adds one scaling step of the start value, linearly: 100 health,
         // scaling 0.25, two copies gives 100 + 100*0.25*2 = 150.
-        finalStats.maxHealth += finalStats.maxHealth * _skillsScalings.health * x1;
-        var x2 = AbilityController.Instance.destroyedAbilites.Count((x) => { return x == "speed"; }); max = Mathf.Max(x2,max);
-        finalStats.speed += finalStats.speed * _skillsScalings.speed * x2;
+        finalStats.maxHealth += finalStats.maxHealth * _skillsScalings.health * healthCount;
+        var speedCount = AbilityController.Instance.destroyedAbilites.Count((x) => { return x == "speed"; }); max = Mathf.Max(speedCount,max);
+        finalStats.speed += finalStats.speed * _skillsScalings.speed * speedCount;
         // Attack speed scales with the count of destroyed "speed" abilities, not a separate entry.
-        finalStats.attackSpeed += finalStats.attackSpeed * _skillsScalings.attackSpeed * x2;
-        var x3 = AbilityController.Instance.destroyedAbilites.Count((x) => { return x == "armor"; }); max = Mathf.Max(x3,max);
-        finalStats.armour += finalStats.armour * _skillsScalings.armour * x3;
-        var x4 = AbilityController.Instance.destroyedAbilites.Count((x) => { return x == "range"; }); max = Mathf.Max(x4,max);
-        finalStats.range += finalStats.range * _skillsScalings.range * x4;
-        var x5 = AbilityController.Instance.destroyedAbilites.Count((x) => { return x == "attackPower"; }); max = Mathf.Max(x5,max);
-        finalStats.damage += finalStats.damage * _skillsScalings.damage * x5;
+        finalStats.attackSpeed += finalStats.attackSpeed * _skillsScalings.attackSpeed * speedCount;
+        var armorCount = AbilityController.Instance.destroyedAbilites.Count((x) => { return x == "armor"; }); max = Mathf.Max(armorCount,max);
+        finalStats.armour += finalStats.armour * _skillsScalings.armour * armorCount;
+        var rangeCount = AbilityController.Instance.destroyedAbilites.Count((x) => { return x == "range"; }); max = Mathf.Max(rangeCount,max);
+        finalStats.range += finalStats.range * _skillsScalings.range * rangeCount;
+        var attackPowerCount = AbilityController.Instance.destroyedAbilites.Count((x) => { return x == "attackPower"; }); max = Mathf.Max(attackPowerCount,max);
+        finalStats.damage += finalStats.damage * _skillsScalings.damage * attackPowerCount;
 
         // Only one special attack is unlocked; on a tie the first match in this order wins, and
         // FindAttackByName returns null if that attack is not in _attacks.
         if (max != 0){
-            if(x1 == max)
+            if(healthCount == max)
                 FindAttackByName("Health_C").allow = true;
-            else if(x2 == max)
+            else if(speedCount == max)
                 FindAttackByName("Speed_C").allow = true;
-            else if(x3 == max)
+            else if(armorCount == max)
                 FindAttackByName("Armour_C").allow = true;
-            else if(x4 == max)
+            else if(rangeCount == max)
                 FindAttackByName("Range_C").allow = true;
-            else if(x5 == max)
+            else if(attackPowerCount == max)
                 FindAttackByName("AttackPower_C").allow = true;
         }
 
@@ -230,13 +230,13 @@ public class BossController : MonoBehaviour
             // ranges and allow flag are ignored.
             for (int i = 1; i < _attacks.Length; i++)
             {
-                var boss = _attacks[i];
+                var attack = _attacks[i];
                 // Both ends are inclusive; angle is 0 when facing the player and 180 when facing
                 // away.
-                if (boss.minDistance <= distance && boss.maxDistance >= distance &&
-                    boss.minAngle <= angle && boss.maxAngle >= angle && boss.allow)
+                if (attack.minDistance <= distance && attack.maxDistance >= distance &&
+                    attack.minAngle <= angle && attack.maxAngle >= angle && attack.allow)
                 {
-                    validAttacks.Add(boss);
+                    validAttacks.Add(attack);
                 }
             }
 
@@ -335,10 +335,10 @@ public class BossController : MonoBehaviour
 
         // The hit object is placed midway along the dash, facing along it, before the boss jumps
         // to the end point.
-        GetPositionAndRotationBetween( transform.position, endPoint, out var a, out var b);
+        GetPositionAndRotationBetween( transform.position, endPoint, out var position, out var rotation);
         transform.position = endPoint;
             
-        SimpleAttack("dash_attack_boss", a,b);
+        SimpleAttack("dash_attack_boss", position, rotation);
         yield return new WaitForSeconds(1);
     }
 
@@ -401,7 +401,7 @@ public class BossController : MonoBehaviour
         // Recentres at the origin facing world forward so the left and right markers line up with
         // the boss.
         transform.position = Vector3.zero;
-        transform.rotation = Quaternion.Euler(0, 0, 0);
+        transform.rotation = Quaternion.identity;
         _bodyAnimator.SetTrigger("AttackPower");
 
         yield return new WaitForSeconds(1f);
@@ -409,11 +409,11 @@ public class BossController : MonoBehaviour
         var attacks = new List<System.Action>();
         attacks.Add(() =>
         {
-            SimpleAttack("attackPower_attack_boss", attackPowerLeft.position,  Quaternion.Euler(0, 0, 0));
+            SimpleAttack("attackPower_attack_boss", attackPowerLeft.position,  Quaternion.identity);
         });
         attacks.Add(() =>
         {
-            SimpleAttack("attackPower_attack_boss", attackPowerRight.position, Quaternion.Euler(0, 0, 0));
+            SimpleAttack("attackPower_attack_boss", attackPowerRight.position, Quaternion.identity);
         });
         attacks.Add(() =>
         {
@@ -443,10 +443,10 @@ public class BossController : MonoBehaviour
         
         // Five projectiles across 271 degrees; each one that hits heals the boss by 5 percent of
         // max health.
-        var pos = GetSpreadDirections(271, 5);
-        foreach (var p in pos)
+        var directions = GetSpreadDirections(271, 5);
+        foreach (var direction in directions)
         {
-            SimpleAttack("health_attack_boss",rotation: p, speed: finalStats.speed).onHit
+            SimpleAttack("health_attack_boss",rotation: direction, speed: finalStats.speed).onHit
                 .AddListener(() => { Regen(5); });
         }
         
@@ -460,7 +460,7 @@ public class BossController : MonoBehaviour
 
         foreach (var point in points)
         {
-            SimpleAttack("range_attack_boss",point, Quaternion.Euler(0, 0, 0));
+            SimpleAttack("range_attack_boss",point, Quaternion.identity);
             yield return new WaitForSeconds(0.25f);
             // Re-aims at the player after each of the 20 drops, so the sequence lasts at least 20
             // * 0.25 = 5 seconds.
@@ -596,8 +596,7 @@ public class BossController : MonoBehaviour
     /// </summary>
     public void Regen(float amount)
     {
-        var x = _healthController.maxHealth / 100 * amount;
-        _healthController.Heal(x);
+        _healthController.Heal(_healthController.maxHealth / 100 * amount);
     }
     /// <summary>
     /// Offsets along the player's up axis rather than forward, then clamps into the play field and
@@ -608,9 +607,9 @@ public class BossController : MonoBehaviour
         var ppos = PlayerController.Instance.transform.position;
         var pup = PlayerController.Instance.transform.up;
         var pos = (ppos - pup * distance);
-        var pItem = PlayerController.Instance.playField;
-        float width = pItem.x / 2f;
-        float height = pItem.y / 2f;
+        var pField = PlayerController.Instance.playField;
+        float width = pField.x / 2f;
+        float height = pField.y / 2f;
         pos.x = Mathf.Clamp(pos.x, -width, width);
         pos.z = Mathf.Clamp(pos.z, -height, height);
         pos.y = 0;
