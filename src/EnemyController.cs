@@ -448,10 +448,10 @@ public class EnemyController : MonoBehaviour
         }
 
         Vector3 center = PlayerController.Instance.transform.position;
-        // Despite the name this is degrees per frame: linear speed divided by radius gives rad/s,
-        // which is converted to degrees.
-        float rotationSpeedRad = (_angularSpeed / _moveRadius) * Mathf.Rad2Deg * Time.deltaTime;
-        currentAngle += clockwise ? -rotationSpeedRad : rotationSpeedRad;
+        // Degrees this frame: linear speed divided by radius gives rad/s, which is converted to
+        // degrees.
+        float angleStep = (_angularSpeed / _moveRadius) * Mathf.Rad2Deg * Time.deltaTime;
+        currentAngle += clockwise ? -angleStep : angleStep;
 
         Vector3 targetPosition = center + new Vector3(Mathf.Sin(currentAngle * Mathf.Deg2Rad) * _moveRadius, 0, Mathf.Cos(currentAngle * Mathf.Deg2Rad) * _moveRadius);
         targetPosition.y = transform.position.y;
