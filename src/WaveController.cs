@@ -90,7 +90,7 @@ public class WaveController : SaveableBehaviour<WaveController.SaveData>
     {
         // Clears leftover items before each new wave.
         Item.DestroyAll();
-        List<EnemyContainer> wave = new List<EnemyContainer>();
+        List<EnemyContainer> enemies = new List<EnemyContainer>();
         List<EnemyContainer> containers = new List<EnemyContainer>();
 
         foreach (var container in enemyContainers)
@@ -118,11 +118,11 @@ public class WaveController : SaveableBehaviour<WaveController.SaveData>
             }
 
             if (containers.Count <= 0) 
-                return wave;
+                return enemies;
 
             int randomIndex = Random.Range(0, containers.Count);
 
-            wave.Add(containers[randomIndex]);
+            enemies.Add(containers[randomIndex]);
 
             currentDanger -= containers[randomIndex].danger;
         }
@@ -177,7 +177,7 @@ public class WaveController : SaveableBehaviour<WaveController.SaveData>
         foreach (var obj in CreateWave())
         {
             Vector3 point = GetRandomPoint();
-            Instantiate(obj.spawnEffect, point, Quaternion.Euler(0, 0, 0));
+            Instantiate(obj.spawnEffect, point, Quaternion.identity);
             StartCoroutine(SpawnAfterTime(obj.enemyPrefab, point));
         }
 
