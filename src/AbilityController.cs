@@ -85,9 +85,8 @@ public class AbilityController : SaveableBehaviour<AbilityController.SaveData>
             else if (compare > 0)
             {
                 string temp = first;
-                string temp2 = second;
+                first = second;
                 second = temp;
-                first = temp2;
             }
         }
         public bool ContainsIn(List<StringPair> stringPairs)
@@ -604,8 +603,7 @@ public class AbilityController : SaveableBehaviour<AbilityController.SaveData>
         byte[] data = File.ReadAllBytes(Application.streamingAssetsPath + "/crafts.json");
         string json = System.Text.Encoding.UTF8.GetString(data);
 
-        List<string> actives = new List<string>();
-        actives = JsonConvert.DeserializeObject<List<string>>(json);
+        List<string> actives = JsonConvert.DeserializeObject<List<string>>(json);
         if (actives == null)
             return;
         foreach (AbilityCraft craft in abilityCrafts)
