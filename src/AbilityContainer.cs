@@ -307,15 +307,15 @@ public class AbilityContainer : MonoBehaviour, IPointerDownHandler, IBeginDragHa
 
     public void MoveAllLines()
     {
-        foreach (ConnectionData line in connectionDatas)
+        foreach (ConnectionData connection in connectionDatas)
         {
-            if (line.start)
+            if (connection.start)
             {
-                line.line.SetPosition(0, rectTransform.anchoredPosition);
+                connection.line.SetPosition(0, rectTransform.anchoredPosition);
             }
             else
             {
-                line.line.SetPosition(1, rectTransform.anchoredPosition);
+                connection.line.SetPosition(1, rectTransform.anchoredPosition);
             }
         }
     }
@@ -354,11 +354,11 @@ public class AbilityContainer : MonoBehaviour, IPointerDownHandler, IBeginDragHa
 
     public ConnectionData GetConnectivity(AbilityContainer abilityContainer)
     {
-        foreach (ConnectionData line in connectionDatas)
+        foreach (ConnectionData connection in connectionDatas)
         {
-            if (line.pair == abilityContainer)
+            if (connection.pair == abilityContainer)
             {
-                return line;
+                return connection;
             }
         }
         return null;
@@ -366,9 +366,9 @@ public class AbilityContainer : MonoBehaviour, IPointerDownHandler, IBeginDragHa
 
     public bool CheckConnectivity(AbilityContainer abilityContainer)
     {
-        foreach (ConnectionData line in connectionDatas)
+        foreach (ConnectionData connection in connectionDatas)
         {
-            if (line.pair == abilityContainer)
+            if (connection.pair == abilityContainer)
             {
                 return true;
             }
