@@ -9,7 +9,7 @@ public class MusicController : MonoBehaviour
     /// Set while no enemies remain, so combat music restarts from the beginning the next time a
     /// fight starts.
     /// </summary>
-    bool sos;
+    bool restartCombat;
     public bool stop;
 
     private void Update()
@@ -26,10 +26,10 @@ public class MusicController : MonoBehaviour
         }
         if (EnemyController.count > 0)
         {
-            if (sos)
+            if (restartCombat)
             {
                 audioSource2.Play();
-                sos = false;
+                restartCombat = false;
             }
             // Any active UI canvas (not -1) ducks the current track to 0.25.
             if (UICanvasController.Instance.curActiveCanvas != -1)
@@ -47,7 +47,7 @@ public class MusicController : MonoBehaviour
         }
         else
         {
-            sos = true;
+            restartCombat = true;
             if (UICanvasController.Instance.curActiveCanvas != -1)
             {
                 audioSource1.volume = Mathf.Lerp(audioSource1.volume, 0.25f, Time.unscaledDeltaTime);
