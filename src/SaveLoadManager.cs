@@ -138,8 +138,8 @@ public class SaveLoadManager : MonoBehaviour
         }
 
         // Сериализуем словарь в JSON и записываем в файл
-        string v = JsonConvert.SerializeObject(savedData);
-        byte[] bytes = Encoding.UTF8.GetBytes(v);
+        string json = JsonConvert.SerializeObject(savedData);
+        byte[] bytes = Encoding.UTF8.GetBytes(json);
         File.WriteAllBytes(savePath, bytes);
     }
 
@@ -160,10 +160,10 @@ public class SaveLoadManager : MonoBehaviour
         }
 
         byte[] bytes = File.ReadAllBytes(loadPath);
-        string v = Encoding.UTF8.GetString(bytes);
+        string json = Encoding.UTF8.GetString(bytes);
 
         // Десериализуем JSON в словарь id -> данные
-        savedData = JsonConvert.DeserializeObject<Dictionary<string, object>>(v) ?? new();
+        savedData = JsonConvert.DeserializeObject<Dictionary<string, object>>(json) ?? new();
     }
 
     // Метод для подписки обработчика сохранения с уникальным id
