@@ -102,9 +102,9 @@ public class Projectile : MonoBehaviour
         Instantiate(onDead, transform.position, transform.rotation);
     }
 
-    public static Projectile SpawnProjectile(GameObject projectileObj , Vector3 position, Quaternion quaternion, float damage, float speed, float range, GameObject parent, HealthController.DamagerType damagerType = HealthController.DamagerType.None)
+    public static Projectile SpawnProjectile(GameObject projectileObj , Vector3 position, Quaternion rotation, float damage, float speed, float range, GameObject parent, HealthController.DamagerType damagerType = HealthController.DamagerType.None)
     {
-        Projectile projectile = Instantiate(projectileObj, position, quaternion).GetComponent<Projectile>();
+        Projectile projectile = Instantiate(projectileObj, position, rotation).GetComponent<Projectile>();
 
         projectile.damage = damage;
         projectile.speed = speed;
